@@ -20,8 +20,10 @@ internal static class Launcher
     [STAThread]
     static void Main(string[] args)
     {
-        string account = WindowsIdentity.GetCurrent().User.Value;
-        // The name includes the account SID and sits in the session-local namespace.
+        WindowsIdentity identity = WindowsIdentity.GetCurrent();
+        string account; try { account = identity.User.Value; } catch (NotImplementedException) { account = identity.Name; }
+        // The name includes the account SID, or the account name where the runtime has none (Mono
+        // throws NotImplementedException for User), and sits in the session-local namespace.
         using (Mutex launcher = new Mutex(false, "Local\\CrowboundTacticsBetaLauncher-" + account))
         {
             bool restarted = Array.IndexOf(args, "--após-atualização") >= 0;
