@@ -43,7 +43,8 @@ internal static class Launcher
                     AppDomain.CurrentDomain.BaseDirectory,
                     settings,
                     ReadResource("Crowbound.PublicKey"));
-                Application.Run(new LauncherWindow(updater));
+                // "--teste-local" opens the same window in its local test mode.
+                Application.Run(Array.IndexOf(args, "--teste-local") >= 0 ? new LauncherWindow(updater.Choose, true) : new LauncherWindow(updater));
             }
             catch (Exception error)
             {
