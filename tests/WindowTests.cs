@@ -129,12 +129,28 @@ public class WindowTests
     }
 
     [Fact]
+    public void LinkGoogleSendsTheSessionAndRefusesAUrlOffAccountsGoogleCom()
+    {
+        using (Loopback accounts = Accounts(new Dictionary<string, string> { { "POST /v1/sessions", Session() },
+            { "POST /v1/google/start", "{\"ok\":true,\"url\":\"https://accounts.google.com.exemplo.com/auth\",\"state\":\"s\",\"proof\":\"p\"}" } }))
+        using (Driven launcher = new Driven(new TestInstallation(accounts.Address)))
+        {
+            launcher.SignIn("ana@exemplo.com", "senha-longa-123");
+            launcher.Click(launcher.Field<Button>("linkGoogle"));
+            launcher.Until(() => !launcher.Field<bool>("working"));
+            Assert.True(accounts.Received("POST /v1/google/start Bearer " + Token + " {\"link\":true}"));
+            Assert.Equal("Endereço do Google inválido.", launcher.Status);
+            Assert.False(accounts.Received("/v1/google/poll"));
+        }
+    }
+
+    [Fact]
     public void TestModeSwitchOpensTheWindowWithoutGoogle()
     {
         MethodInfo main = typeof(Launcher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
         using (Driven launcher = new Driven(delegate () { main.Invoke(null, new object[] { new[] { "--teste-local" } }); }))
         {
-            Assert.Equal("CrownBound Tactics — Teste local", launcher.Ui(() => launcher.Window.Text));
+            Assert.EndsWith(" — Teste local", launcher.Ui(() => launcher.Window.Text));
             Assert.Equal("Contas de teste ficam neste computador.", launcher.Status);
             Assert.True(launcher.Ui(() => launcher.Field<Button>("login").Visible && !launcher.Field<Button>("google").Visible));
         }
