@@ -135,9 +135,11 @@ if __name__ == "__main__":
     cert, key = os.path.join(work, "localhost.pem"), os.path.join(work, "localhost.key")
     if not os.path.exists(cert):
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "365",
-                        "-subj", "/CN=localhost", "-addext", "subjectAltName=DNS:localhost",
+                        "-subj", "/CN=localhost/O=" + secrets.token_hex(8), "-addext", "subjectAltName=DNS:localhost",
                         "-keyout", key, "-out", cert], check=True, capture_output=True)
     # Mono checks certificates against its own store, so the certificate is added to the user's.
+    # Mono finds a trusted certificate by its subject, so each one gets its own O= and an older
+    # certificate from another stubs/run can't stand in for this one.
     subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True)
     server = ThreadingHTTPServer(("127.0.0.1", 8443), Handler)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
