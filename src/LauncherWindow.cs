@@ -254,7 +254,8 @@ internal sealed class LauncherWindow : Form
             if(!Regex.IsMatch(value,"^[a-f0-9]{64}$"))throw new InvalidDataException("A conta não retornou uma sessão válida.");
             // The typed password is dropped as soon as a session exists.
             token=value; password.Clear();
-            Dictionary<string,object> profile=result["profile"] as Dictionary<string,object>;
+            // A reply without a profile keeps the fallback title and the typed e-mail.
+            object profileValue; result.TryGetValue("profile",out profileValue); Dictionary<string,object> profile=profileValue as Dictionary<string,object>;
             accountTitle.Text=Get(profile,"nickname","Sua conta");
             accountEmail.Text=Get(profile,"email",email.Text.Trim());
             status.Text="";
