@@ -16,7 +16,7 @@ internal sealed class RuinsMotion : IDisposable
     private readonly Layer rook;
     private readonly Layer knight;
     private readonly Layer goblin;
-    private readonly Layer flailAndWaist;
+    private readonly Layer foreground;
     private Bitmap fittedBackground;
     private float fitScale;
     private PointF fitOrigin;
@@ -37,14 +37,14 @@ internal sealed class RuinsMotion : IDisposable
             using (GraphicsPath rookPath = Rook())
             using (GraphicsPath knightPath = Knight())
             using (GraphicsPath goblinPath = Goblin())
-            using (GraphicsPath fallenRook = FixedRookForeground())
+            using (GraphicsPath foregroundPath = FixedRookForeground())
             {
                 archer = new Layer(art, archerPath, new PointF(226f, 386f));
                 cape = new Layer(art, capePath, new PointF(367f, 507f));
                 rook = new Layer(art, rookPath, new PointF(645f, 580f));
                 knight = new Layer(art, knightPath, new PointF(1237f, 315f));
                 goblin = new Layer(art, goblinPath, new PointF(222f, 996f));
-                flailAndWaist = new Layer(art, fallenRook, PointF.Empty);
+                foreground = new Layer(art, foregroundPath, PointF.Empty);
             }
             using (Graphics patch = Graphics.FromImage(background))
             {
@@ -96,7 +96,7 @@ internal sealed class RuinsMotion : IDisposable
                 Wave(hairTime + .8, .57f));
             // The fixed foreground is drawn after the swaying rook and cape, so it covers their
             // lower edges and hides seams where they move over the plate.
-            flailAndWaist.Draw(g, 0, 0, 0);
+            foreground.Draw(g, 0, 0, 0);
             // The knight's transform is kept until after DrawEyes, so the eyes, given in artwork
             // coordinates, move and rotate with the knight.
             GraphicsState knightState = g.Save();
@@ -246,7 +246,7 @@ internal sealed class RuinsMotion : IDisposable
         if (background != null) background.Dispose();
         if (fittedBackground != null) fittedBackground.Dispose();
         // Layers are null when no plate was given.
-        Layer[] all = { archer, cape, rook, knight, goblin, flailAndWaist };
+        Layer[] all = { archer, cape, rook, knight, goblin, foreground };
         foreach (Layer layer in all)
             if (layer != null) layer.Dispose();
     }
