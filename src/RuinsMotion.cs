@@ -85,15 +85,15 @@ internal sealed class RuinsMotion : IDisposable
         if (archer != null)
         {
             // Different rates and phase offsets keep the figures from swaying in step.
-            double bowTime = time * .82 + 1.1, hoodTime = time * 2.4;
-            double hairTime = time * 1.2 + .2, flailTime = time * 1.72 + 2.3;
-            double knightTime = time * 1.42 + 3.2;
-            archer.Draw(g, Wave(bowTime, 1.4f), Wave(bowTime, 2.3f),
-                Wave(bowTime + .4, .82f));
-            cape.Draw(g, Wave(hoodTime, 3.7f), Wave(hoodTime + 1.5, 1.9f),
-                Wave(hoodTime, 2.45f) + Wave(time * .96, .85f));
-            rook.Draw(g, Wave(hairTime, 1.2f), Wave(hairTime, 2.5f),
-                Wave(hairTime + .8, .57f));
+            double archerTime = time * .82 + 1.1, capeTime = time * 2.4;
+            double rookTime = time * 1.2 + .2, knightTime = time * 1.72 + 2.3;
+            double goblinTime = time * 1.42 + 3.2;
+            archer.Draw(g, Wave(archerTime, 1.4f), Wave(archerTime, 2.3f),
+                Wave(archerTime + .4, .82f));
+            cape.Draw(g, Wave(capeTime, 3.7f), Wave(capeTime + 1.5, 1.9f),
+                Wave(capeTime, 2.45f) + Wave(time * .96, .85f));
+            rook.Draw(g, Wave(rookTime, 1.2f), Wave(rookTime, 2.5f),
+                Wave(rookTime + .8, .57f));
             // The fixed foreground is drawn after the swaying rook and cape, so it covers their
             // lower edges and hides seams where they move over the plate.
             foreground.Draw(g, 0, 0, 0);
@@ -101,13 +101,13 @@ internal sealed class RuinsMotion : IDisposable
             // coordinates, move and rotate with the knight.
             GraphicsState knightState = g.Save();
             // The knight's x offset ranges from 1.2 to 10.8 around a fixed 6 px shift.
-            knight.ApplyPose(g, 6f + Wave(flailTime, 4.8f),
-                Wave(flailTime + .7, 8.8f), Wave(flailTime, .78f));
+            knight.ApplyPose(g, 6f + Wave(knightTime, 4.8f),
+                Wave(knightTime + .7, 8.8f), Wave(knightTime, .78f));
             knight.DrawSurface(g);
             DrawEyes(g, time);
             g.Restore(knightState);
-            goblin.Draw(g, Wave(knightTime, 1.8f), Wave(knightTime + .7, 2f),
-                Wave(knightTime, 1.65f) + Wave(time * 2.25, .4f));
+            goblin.Draw(g, Wave(goblinTime, 1.8f), Wave(goblinTime + .7, 2f),
+                Wave(goblinTime, 1.65f) + Wave(time * 2.25, .4f));
         }
         // Leaves are drawn in window pixels, not artwork pixels, so the layout transform is
         // restored first.
