@@ -48,13 +48,13 @@ internal sealed class LauncherWindow : Form
         ForeColor = LauncherSkin.Ink;
         Font = new Font("Segoe UI", 10F);
 
-        var left = new LauncherArtwork(); left.Bounds = new Rectangle(337, 0, 743, 552);
-        Controls.Add(left); left.MouseDown += DragWindow;
+        var artwork = new LauncherArtwork(); artwork.Bounds = new Rectangle(337, 0, 743, 552);
+        Controls.Add(artwork); artwork.MouseDown += DragWindow;
         var minimize = new LauncherButton(false) { Text="–", AccessibleName="Minimizar", BackColor=LauncherSkin.Panel, Bounds=new Rectangle(654,13,34,32), Font=new Font("Segoe UI",15F) };
         var close = new LauncherButton(false) { Text="×", AccessibleName="Fechar launcher", BackColor=LauncherSkin.Panel, Bounds=new Rectangle(695,13,34,32), Font=new Font("Segoe UI",15F) };
         minimize.Click += delegate { WindowState = FormWindowState.Minimized; };
         close.Click += delegate { Close(); };
-        left.Controls.AddRange(new Control[]{minimize, close});
+        artwork.Controls.AddRange(new Control[]{minimize, close});
         var emblem = new PictureBox { Bounds=new Rectangle(35,37,266,137), Image=logo, SizeMode=PictureBoxSizeMode.Zoom, AccessibleName="CrownBound Tactics" };
         emblem.MouseDown += DragWindow; Controls.Add(emblem);
         // Text title shown only when the logo image could not be loaded.
