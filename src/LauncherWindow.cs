@@ -158,7 +158,7 @@ internal sealed class LauncherWindow : Form
         // Status text stops 8 px before the percentage. Example: 427 - 25 - 8 = 394.
         downloadStatus.Width=percentage.Left-downloadStatus.Left-8;
         // Enter presses Play when signed in, otherwise Sign in.
-        AcceptButton=(IButtonControl)(authenticated?(Control)play:login);
+        AcceptButton=authenticated?play:login;
     }
     private void RegisterAccount()
     {
@@ -231,7 +231,7 @@ internal sealed class LauncherWindow : Form
                 Dictionary<string,object> result=await Task.Run(delegate{ return Request("/v1/google/poll",parameter,"","POST"); });
                 if(!result.ContainsKey("pending"))return result;
             }
-            throw(new InvalidOperationException("O login Google expirou."));
+            throw new InvalidOperationException("O login Google expirou.");
         });
     }
     /// <summary>
