@@ -36,7 +36,7 @@ internal sealed class LauncherWindow : Form
     internal LauncherWindow(Func<CancellationToken, Action<UpdateProgress>, GameInstallation> prepare, bool testMode = false)
     {
         logo = LauncherSkin.Artwork("Crowbound.Logo");
-        Text = "CrownBound Tactics" + (testMode ? " — Teste local" : " — Beta Online");
+        Text = Launcher.GameTitle + (testMode ? " — Teste local" : " — Beta Online");
         Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
         AutoScaleMode = AutoScaleMode.Dpi;
         AutoScaleDimensions = new SizeF(96, 96);
@@ -55,10 +55,10 @@ internal sealed class LauncherWindow : Form
         minimize.Click += delegate { WindowState = FormWindowState.Minimized; };
         close.Click += delegate { Close(); };
         artwork.Controls.AddRange(new Control[]{minimize, close});
-        var emblem = new PictureBox { Bounds=new Rectangle(35,37,266,137), Image=logo, SizeMode=PictureBoxSizeMode.Zoom, AccessibleName="CrownBound Tactics" };
+        var emblem = new PictureBox { Bounds=new Rectangle(35,37,266,137), Image=logo, SizeMode=PictureBoxSizeMode.Zoom, AccessibleName=Launcher.GameTitle };
         emblem.MouseDown += DragWindow; Controls.Add(emblem);
         // Text title shown only when the logo image could not be loaded.
-        if (logo == null) Controls.Add(Caption("CrownBound Tactics", new Rectangle(34,87,267,42),19,LauncherSkin.Gold,true));
+        if (logo == null) Controls.Add(Caption(Launcher.GameTitle, new Rectangle(34,87,267,42),19,LauncherSkin.Gold,true));
         Controls.Add(new Panel{Bounds=new Rectangle(38,183,261,1),BackColor=LauncherSkin.Line});
         accountTitle = Caption("Entre na sua conta",new Rectangle(38,207,264,41),19,LauncherSkin.Ink,true); Controls.Add(accountTitle);
         credentials = new Panel { Bounds=new Rectangle(38,258,261,303), BackColor=LauncherSkin.Panel }; Controls.Add(credentials);
